@@ -1,0 +1,7 @@
+namespace VallaLio.Business.Schedule.Service.ScriptCompiler
+{
+    public interface IScript
+    {
+        void Run();
+    }
+}
