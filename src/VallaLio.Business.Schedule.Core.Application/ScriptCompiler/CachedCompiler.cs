@@ -23,7 +23,7 @@ namespace VallaLio.Business.Schedule.Service.ScriptCompiler
 
         private string GetCacheKey(string code, string[] assemblyLocations)
         {
-            return $"{code}" + $"|" + string.Join("|", assemblyLocations);
+            return code + "|" + string.Join("|", assemblyLocations);
         }
     }
 }

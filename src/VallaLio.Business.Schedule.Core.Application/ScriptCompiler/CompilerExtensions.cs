@@ -6,20 +6,19 @@ namespace VallaLio.Business.Schedule.Service.ScriptCompiler
     {
         public static object CompileAndCreateObject(this ICompiler compiler, ICompilerInstructions instructions, params object[] constructorParameters)
         {
-            var compiledType = compiler.Compile(instructions.Code, instructions.AssemblyLocations, instructions.AssemblyName, instructions.AssemblyPath);
-            return Activator.CreateInstance(compiledType.GetType(instructions.ClassName), constructorParameters);
+            var compiledAssembly = compiler.Compile(instructions.Code, instructions.AssemblyLocations, instructions.AssemblyName, instructions.AssemblyPath);
+            return Activator.CreateInstance(compiledAssembly.GetType(instructions.ClassName), constructorParameters);
         }
 
         public static T CompileAndCreateObject<T>(this ICompiler compiler, ICompilerInstructions instructions, params object[] constructorParameters)
         {
-            var myCreatedObject = compiler.CompileAndCreateObject(instructions, constructorParameters);
-            return (T)myCreatedObject;
+            return (T)compiler.CompileAndCreateObject(instructions, constructorParameters);
         }
 
         public static object RunResultProducer(this ICompiler compiler, ICompilerInstructions instructions, params object[] constructorParameters)
         {
-            var myCreatedObject = compiler.CompileAndCreateObject<IResultProducer>(instructions, constructorParameters);
-            return myCreatedObject.Run();
+            var resultProducer = compiler.CompileAndCreateObject<IResultProducer>(instructions, constructorParameters);
+            return resultProducer.Run();
         }
 
         public static void RunScript(this ICompiler compiler, ICompilerInstructions instructions, params object[] constructorParameters)
