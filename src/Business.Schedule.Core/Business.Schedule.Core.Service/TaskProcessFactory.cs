@@ -35,13 +35,13 @@ namespace VallaLio.Business.Schedule.Service.Task
                 Type taskProcessType = typeof(ITaskProcess);
                 string path = AppDomain.CurrentDomain.BaseDirectory;
                 List<string> taskProcessDLLPaths = new List<string>();
-                string[] fileNames = Directory.GetFiles(path, "*.dll").ToArray();
+                string[] fileNames = Directory.GetFiles(path, "*.dll");
                 foreach (string fileName in fileNames)
                 {
                     try
                     {
-                        Assembly Assembly = Assembly.ReflectionOnlyLoadFrom(fileName);
-                        foreach (AssemblyName name in Assembly.GetReferencedAssemblies())
+                        Assembly assembly = Assembly.ReflectionOnlyLoadFrom(fileName);
+                        foreach (AssemblyName name in assembly.GetReferencedAssemblies())
                         {
                             try
                             {
@@ -53,7 +53,7 @@ namespace VallaLio.Business.Schedule.Service.Task
                             }
                         }
 
-                        if (Assembly.GetExportedTypes().Any(t => !t.IsAbstract && !t.IsInterface && t.GetInterface(taskProcessType.FullName) != null))
+                        if (assembly.GetExportedTypes().Any(t => !t.IsAbstract && !t.IsInterface && t.GetInterface(taskProcessType.FullName) != null))
                         {
                             taskProcessDLLPaths.Add(fileName);
                         }
