@@ -12,7 +12,7 @@ namespace VallaLio.Business.Schedule.Service.ScheduleContext {
   using VallaLio.Business.Schedule.Service.Task;
   public class ScheduleApplicationService : IScheduleApplicationService
   {
-    readonly object decThreadsLock = new();
+    readonly object threadsWorkingLock = new();
     #region --- constructors ---
     #endregion
     #region --- props ---
@@ -108,16 +108,16 @@ namespace VallaLio.Business.Schedule.Service.ScheduleContext {
                   foreach (IStep step in steps)
                   {
                     local.AddTaskEvent(t.Id, step.Id, "InStepExecution");
-                    ITaskProcess obj = null;
+                    ITaskProcess taskProcess = null;
                     try
                     {
-                      obj = scope.Resolve<ITaskProcess>(step.Command);
+                      taskProcess = scope.Resolve<ITaskProcess>(step.Command);
                     }
                     catch
                     {
                       // ignored
                     }
-                    if (obj == null)
+                    if (taskProcess == null)
                     {
                       Exception exCreate = new Exception($"Could not create step command: [{step.Command}], on JTS[{t.JobId}-{t.Id}-{step.Id}].");
                       local.StepFailed(step.Id, t.Id, exCreate.AsText());
@@ -129,7 +129,7 @@ namespace VallaLio.Business.Schedule.Service.ScheduleContext {
                     {
                       try
                       {
-                        data = obj.Run(step.Params, data);
+                        data = taskProcess.Run(step.Params, data);
                       }
                       catch (Exception ex)
                       {
@@ -228,14 +228,14 @@ namespace VallaLio.Business.Schedule.Service.ScheduleContext {
     }
     private void DecThreads()
     {
-      lock (decThreadsLock)
+      lock (threadsWorkingLock)
       {
         threadsWorking--;
       }
     }
     private void IncThreads()
     {
-      lock (decThreadsLock)
+      lock (threadsWorkingLock)
       {
         threadsWorking++;
       }
